@@ -6,9 +6,11 @@ set -e
 cd "$(dirname "$0")"
 ROOT=$PWD RUN=$PWD/.run
 stop() {
-    [ -f "$RUN/nginx.pid" ] && kill "$(cat "$RUN/nginx.pid")" 2>/dev/null || true
-    [ -f "$RUN/mono.pid" ] && kill "$(cat "$RUN/mono.pid")" 2>/dev/null || true
-    rm -f "$RUN"/*.pid
+    for f in "$RUN/nginx.pid" "$RUN/mono.pid"; do
+        pid=$(cat "$f" 2>/dev/null) || continue
+        kill "$pid" 2>/dev/null && while kill -0 "$pid" 2>/dev/null; do sleep 0.2; done
+        rm -f "$f"
+    done
 }
 stop
 [ "$1" = stop ] && { echo "Dorvatro arrete"; exit 0; }
