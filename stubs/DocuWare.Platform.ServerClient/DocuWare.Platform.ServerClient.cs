@@ -95,7 +95,7 @@ namespace DocuWare.Platform.ServerClient
             XmlDocument xml = new XmlDocument();
             xml.Load(fichier);
             IEnumerable<Document> docs = xml.DocumentElement.SelectNodes("Document").Cast<XmlElement>()
-                .Where(d => expression.Condition.All(c => Document.Champ(d, c.DBName) == c.Value))
+                .Where(d => expression.Condition.All(c => Document.Champ(d, c.DBName)?.InnerText == c.Value))
                 .Select(d => new Document(int.Parse(d.GetAttribute("Id")), fichier));
             return new DocumentsQueryResult { Items = docs.Take(expression.Count).ToList() };
         }
@@ -141,10 +141,9 @@ namespace DocuWare.Platform.ServerClient
 
         public int Id { get; private set; }
 
-        internal static string Champ(XmlElement document, string nom)
+        internal static XmlElement Champ(XmlElement document, string nom)
         {
-            XmlNode champ = document.SelectSingleNode("Field[@Name='" + nom + "']");
-            return champ == null ? null : champ.InnerText;
+            return (XmlElement)document.SelectSingleNode("Field[@Name='" + nom + "']");
         }
 
         // Ecrit les champs sur le document enregistre et rend tous ses champs
@@ -155,7 +154,7 @@ namespace DocuWare.Platform.ServerClient
             XmlElement stocke = (XmlElement)xml.DocumentElement.SelectSingleNode("Document[@Id='" + Id + "']");
             foreach (DocumentIndexField f in fields.Field)
             {
-                XmlElement champ = (XmlElement)stocke.SelectSingleNode("Field[@Name='" + f.FieldName + "']");
+                XmlElement champ = Champ(stocke, f.FieldName);
                 if (champ == null)
                 {
                     champ = xml.CreateElement("Field");
