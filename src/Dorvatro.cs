@@ -75,8 +75,8 @@ namespace Dorvatro
                 }
             }
             //****Variables de la date******
-            string[] DatyFac = DateFacture.Split('/');
-            string AnnMoiJourFac = DatyFac[2] + DatyFac[1] + DatyFac[0];
+            string[] DatyFac = (DateFacture ?? "").Split('/');
+            string AnnMoiJourFac = DatyFac.Length > 2 ? DatyFac[2] + DatyFac[1] + DatyFac[0] : null;
             //***Array du tag X3 PARAM
             string[] X3tagsParam = { "FCY", "PIVTYP", "ACCDAT", "BPRDAT", "BPR", "ZDWID","TOTLINAMT1", "TOTTAXAMT1", "Z_NUMLIT", "BPRVCR", "VAC" };
             string[] X3datasParam = { Site, TypeFacture, AnnMoiJour, AnnMoiJourFac, CodeTiers, DocID, montantHT, TVA, numlitige, FacFournisseur, RegTax };
@@ -237,7 +237,8 @@ namespace Dorvatro
                 DocuWare.Platform.ServerClient.DialogExpression expression = new DocuWare.Platform.ServerClient.DialogExpression { Operation = DocuWare.Platform.ServerClient.DialogExpressionOperation.And };
                 expression.Condition = new List<DocuWare.Platform.ServerClient.DialogExpressionCondition>
                 {
-                     DocuWare.Platform.ServerClient.DialogExpressionCondition.Create("CODE_FOURNISSEUR", CodeTiers)
+                     DocuWare.Platform.ServerClient.DialogExpressionCondition.Create("CODE_FOURNISSEUR", CodeTiers),
+                     DocuWare.Platform.ServerClient.DialogExpressionCondition.Create("DWDOCID", DocID)
                 };
 
                 expression.Count = 100; // max results
@@ -310,8 +311,8 @@ namespace Dorvatro
                 }
             }
             //****Variables de la date******
-            string[] DatyFac = DateFacture.Split('/');
-            string AnnMoiJourFac = DatyFac[2] + DatyFac[1] + DatyFac[0];
+            string[] DatyFac = (DateFacture ?? "").Split('/');
+            string AnnMoiJourFac = DatyFac.Length > 2 ? DatyFac[2] + DatyFac[1] + DatyFac[0] : null;
             //***Array du tag X3 PARAM
             string[] X3tagsParam = { "FCY", "PIVTYP", "ACCDAT", "BPRDAT", "BPR", "ZDWID", "AMTNOT", "AMTATI", "ACC1", "BPRVCR", "BPRSAC" };
             string[] X3datasParam = { Site, TypeFacture, AnnMoiJour, AnnMoiJourFac, CodeTiers, DocID, montantHT, montantTTC, Codecomptable, FacFournisseur, Collectif };
@@ -727,7 +728,7 @@ namespace Dorvatro
 
             for (int i = 0; i < my_TagList.Length; i++)
             {
-                data_Tag[i] = "<" + my_TagList[i] + ">" + my_TagData[i] + "</" + my_TagList[i] + ">";
+                data_Tag[i] = "<" + my_TagList[i] + ">" + System.Security.SecurityElement.Escape(my_TagData[i]) + "</" + my_TagList[i] + ">";
             }
 
             // Noeud Validate

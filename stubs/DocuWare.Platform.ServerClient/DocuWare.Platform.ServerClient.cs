@@ -89,13 +89,13 @@ namespace DocuWare.Platform.ServerClient
             get { return this; }
         }
 
-        // Documents dont chaque champ de condition vaut la valeur donnee (And), au plus Count
+        // Documents dont chaque champ de condition vaut la valeur donnee (And), au plus Count ; le champ systeme DWDOCID est l'Id
         public DocumentsQueryResult PostToDialogExpressionRelationForDocumentsQueryResult(DialogExpression expression)
         {
             XmlDocument xml = new XmlDocument();
             xml.Load(fichier);
             IEnumerable<Document> docs = xml.DocumentElement.SelectNodes("Document").Cast<XmlElement>()
-                .Where(d => expression.Condition.All(c => Document.Champ(d, c.DBName)?.InnerText == c.Value))
+                .Where(d => expression.Condition.All(c => (c.DBName == "DWDOCID" ? d.GetAttribute("Id") : Document.Champ(d, c.DBName)?.InnerText) == c.Value))
                 .Select(d => new Document(int.Parse(d.GetAttribute("Id")), fichier));
             return new DocumentsQueryResult { Items = docs.Take(expression.Count).ToList() };
         }
