@@ -220,7 +220,6 @@ namespace Dorvatro
                           new Uri("http://docuware.example/DocuWare/Platform"),
                           "<DOCUWARE_USER>",
                           "<DOCUWARE_PASSWORD>");
-                var sd = sc.ServiceDescription;
                 DocuWare.Platform.ServerClient.Organization myOrg = sc.Organizations[0];
                 string filecabinetGuid = "7f28465a-08e1-4500-a082-5c4d51f28e86";
                 // best way to fetch the right filecabinet is filtering by the GUID
@@ -242,8 +241,7 @@ namespace Dorvatro
                 };
 
                 expression.Count = 100; // max results
-                DocuWare.Platform.ServerClient.DialogExpression myExpression = expression;
-                DocuWare.Platform.ServerClient.DocumentsQueryResult allQueryResults = myDialog.Query.PostToDialogExpressionRelationForDocumentsQueryResult(myExpression);
+                DocuWare.Platform.ServerClient.DocumentsQueryResult allQueryResults = myDialog.Query.PostToDialogExpressionRelationForDocumentsQueryResult(expression);
                     foreach (DocuWare.Platform.ServerClient.Document doc in allQueryResults.Items)
                     {
                         if(doc.Id.ToString() == DocID)
@@ -252,7 +250,7 @@ namespace Dorvatro
                             var newDocumentIndexFields = new DocuWare.Platform.ServerClient.DocumentIndexFields { Field = new List<DocuWare.Platform.ServerClient.DocumentIndexField> { DocuWare.Platform.ServerClient.DocumentIndexField.Create("ERREUR", result.messages[0].message) } };
 
                             // Lancer la modification en relation avec l'Id du document String
-                            DocuWare.Platform.ServerClient.DocumentIndexFields retVal = doc.PutToFieldsRelationForDocumentIndexFields(newDocumentIndexFields);                        }
+                            doc.PutToFieldsRelationForDocumentIndexFields(newDocumentIndexFields);                        }
                     }                
             }
 
@@ -779,7 +777,6 @@ namespace Dorvatro
 
             protected override WebRequest GetWebRequest(Uri uri)
             {
-                ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
                 ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
                 HttpWebRequest ret = (HttpWebRequest)base.GetWebRequest(uri);
                 NetworkCredential myNetworkCredential = Credentials as NetworkCredential;

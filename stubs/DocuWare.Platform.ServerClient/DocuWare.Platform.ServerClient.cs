@@ -13,14 +13,13 @@ namespace DocuWare.Platform.ServerClient
 {
     public class ServiceConnection
     {
-        public Uri ServiceDescription { get; private set; }
         public List<Organization> Organizations { get; private set; }
 
         // L'authentification n'est pas refaite : l'URL et les identifiants sont pris tels quels
         public static ServiceConnection Create(Uri serviceUri, string userName, string password)
         {
             string dossier = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, ConfigurationManager.AppSettings["DocuWareDataFolder"]);
-            return new ServiceConnection { ServiceDescription = serviceUri, Organizations = new List<Organization> { new Organization(dossier) } };
+            return new ServiceConnection { Organizations = new List<Organization> { new Organization(dossier) } };
         }
     }
 
