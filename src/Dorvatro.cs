@@ -94,7 +94,7 @@ namespace Dorvatro
             //Tag principal
             XmlElement Rootxmltab;
             XmlElement Rootxmldata;
-            XmlElement Montant;
+            XmlElement TYPORI;
             XmlElement Libelle;
             XmlElement UOM;
             XmlElement LINACC1;
@@ -109,11 +109,11 @@ namespace Dorvatro
             Rootxmldata = my_doc.CreateElement("LIN");
             Rootxmldata.SetAttribute("NUM", "1");
             Rootxmltab.AppendChild(Rootxmldata);
-            Montant = my_doc.CreateElement("FLD");
-            Montant.SetAttribute("NAME", "TYPORI");
-            Montant.SetAttribute("TYP", "Integer");
-            Montant.InnerText = "5";
-            Rootxmldata.AppendChild(Montant);
+            TYPORI = my_doc.CreateElement("FLD");
+            TYPORI.SetAttribute("NAME", "TYPORI");
+            TYPORI.SetAttribute("TYP", "Integer");
+            TYPORI.InnerText = "5";
+            Rootxmldata.AppendChild(TYPORI);
             Libelle = my_doc.CreateElement("FLD");
             Libelle.SetAttribute("NAME", "ITMDES");
             Libelle.SetAttribute("TYP", "Char");
@@ -715,7 +715,7 @@ namespace Dorvatro
             string UserPhone)
         {
             // Création des noeuds XML
-            string historyInfo = "<?xml version=\"1.0\" encoding=\"UTF-8\"?>";
+            string prologue = "<?xml version=\"1.0\" encoding=\"UTF-8\"?>";
             string tag1 = "<ondemand>";
             string Tag2 = "<user_uid type=\"CNI\">" + userID + "</user_uid> ";
 
@@ -737,7 +737,7 @@ namespace Dorvatro
 
             string fermTag = "</validate></ondemand>";
 
-            string xmlPropre = historyInfo + tag1 + Tag2 + data_Tag[0] + data_Tag[1] + data_Tag[2] + data_Tag[3] + data_Tag[4] + data_Tag[5] + data_Tag[6] + validate + validate_mode + fermTag;
+            string xmlPropre = prologue + tag1 + Tag2 + data_Tag[0] + data_Tag[1] + data_Tag[2] + data_Tag[3] + data_Tag[4] + data_Tag[5] + data_Tag[6] + validate + validate_mode + fermTag;
 
             return xmlPropre;
         }
